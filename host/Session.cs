@@ -142,7 +142,8 @@ namespace Host
             foreach (PaddleController paddle in All<PaddleController>())
             {
                 float width = paddle.GetComponent<BoxCollider2D>().size.x;
-                screen.AppendLine($"paddle {paddle.playerIndex} at {At(paddle.transform)} width {width:F2}{(paddle.IsJumping ? " jumping" : "")}");
+                bool buffed = paddle.transform.Find("BuffIndicator").gameObject.activeSelf;
+                screen.AppendLine($"paddle {paddle.playerIndex} at {At(paddle.transform)} width {width:F2}{(paddle.IsJumping ? " jumping" : "")}{(buffed ? " buffed" : "")}");
             }
             foreach (BallController ball in All<BallController>())
             {
@@ -159,10 +160,13 @@ namespace Host
                 });
                 screen.AppendLine($"row {row}: {string.Join(" ", cells)}");
             }
-            foreach (BonusDropItem drop in All<BonusDropItem>()) screen.AppendLine($"drop {drop.GetBonusType()} at {At(drop.transform)}");
+            foreach (BonusDropItem drop in All<BonusDropItem>())
+            {
+                screen.AppendLine($"drop {drop.GetBonusType()} at {At(drop.transform)} warning {drop.GetComponent<Animator>().GetInteger("WarningLevel")}");
+            }
             foreach (TextMeshPro popup in All<TextMeshPro>()) screen.AppendLine($"popup {popup.text} at {At(popup.transform)}");
 
-            screen.AppendLine("music: " + (_scenes.Music.isPlaying ? _scenes.Music.clip.name : "silent"));
+            screen.AppendLine("music: " + (_scenes.Music.isPlaying ? $"{_scenes.Music.clip.name} ({_scenes.Music.volume:F2})" : "silent"));
             List<(AudioClip clip, float volume)> sounds = _scenes.Sfx.playedOneShots;
             if (_soundsShown < sounds.Count)
             {
@@ -185,7 +189,8 @@ namespace Host
             }
             if (go.GetComponent<Button>() is Button button && button != null)
             {
-                screen.AppendLine($"[{go.name}] {Label(button)}{(button.interactable ? "" : " (locked)")}{mark}");
+                Sprite art = go.GetComponent<Image>().sprite;
+                screen.AppendLine($"[{go.name}] {Label(button)}{(button.interactable ? "" : " (locked)")}{(art != null ? " #" + art.name : "")}{mark}");
                 return;
             }
             if (go.GetComponent<Slider>() is Slider slider && slider != null)
