@@ -90,7 +90,7 @@ namespace Host
         private void MainMenu()
         {
             Transform canvas = CameraAndCanvas();
-            Obj("Background", canvas).Add<MenuDynamicBackground>(("itemSprites", Placeholders("bg_rat", "bg_brick")));
+            Obj("Background", canvas).Add<MenuDynamicBackground>(("itemSprites", Placeholders("BackgroundItemA", "BackgroundItemB")));
             var ui = Obj("MainMenuUI").AddComponent<MainMenuUI>();
             var links = Obj("Links").AddComponent<OpenDiscord>();
             Sprite[] sprites = _assets.ButtonSprites;
