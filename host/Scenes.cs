@@ -70,6 +70,7 @@ namespace Host
             Obj("WholeScreenEffectsManager").Add<WholeScreenEffectsManager>(("fadingComponentPrefab", _assets.FadingComponent));
             Obj("GameManager").Add<GameManager>(("config", Config));
             Obj("NavigationService").AddComponent<NavigationService>();
+            Obj("SteamManager").AddComponent<SteamManager>();
             CameraAndCanvas();
             Obj("GameInitializer").AddComponent<GameInitializer>();
         }

@@ -139,11 +139,14 @@ namespace Host
             screen.AppendLine($"== {SceneManager.GetActiveScene().name}{(Time.timeScale == 0f ? " (frozen)" : "")} ==");
             foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects()) Describe(root, focus, screen);
 
+            SpriteRenderer backdrop = All<SpriteRenderer>().FirstOrDefault(r => r.name == "Background");
+            if (backdrop != null) screen.AppendLine("scenery " + backdrop.sprite.name);
             foreach (PaddleController paddle in All<PaddleController>())
             {
                 float width = paddle.GetComponent<BoxCollider2D>().size.x;
                 bool buffed = paddle.transform.Find("BuffIndicator").gameObject.activeSelf;
-                screen.AppendLine($"paddle {paddle.playerIndex} at {At(paddle.transform)} width {width:F2}{(paddle.IsJumping ? " jumping" : "")}{(buffed ? " buffed" : "")}");
+                string skin = paddle.VisualTransform.childCount > 0 ? paddle.VisualTransform.GetChild(0).name.Replace("(Clone)", "") : "none";
+                screen.AppendLine($"paddle {paddle.playerIndex} at {At(paddle.transform)} width {width:F2} skin {skin}{(paddle.IsJumping ? " jumping" : "")}{(buffed ? " buffed" : "")}");
             }
             foreach (BallController ball in All<BallController>())
             {
