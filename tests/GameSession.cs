@@ -61,6 +61,13 @@ namespace Tests
             return match.Success ? float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : float.NaN;
         }
 
+        /// <summary>Lets time pass in steps until the screen shows the text or the time runs out.</summary>
+        public bool WaitFor(string text, float seconds, float step = 0.1f)
+        {
+            for (float t = 0f; t < seconds && !Show().Contains(text); t += step) Do("wait " + step.ToString(CultureInfo.InvariantCulture));
+            return Screen.Contains(text);
+        }
+
         /// <summary>
         /// Plays as a player would: keeps paddle 1 under the ball (or under a falling drop, when
         /// chasing drops) until the screen shows what is awaited or the time runs out.
