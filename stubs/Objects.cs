@@ -24,7 +24,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => _id;
         public override string ToString() => name;
         public override int GetHashCode() => _id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
@@ -215,22 +214,12 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
+        public Transform parent => _parent;
 
         public Vector3 position
         {
             get => _parent == null ? localPosition : _parent.position + localPosition;
             set => localPosition = _parent == null ? value : value - _parent.position;
-        }
-
-        public Quaternion rotation
-        {
-            get => localRotation;
-            set => localRotation = value;
         }
 
         public int childCount => _children.Count;

@@ -57,13 +57,10 @@ namespace UnityEngine.InputSystem
             internal object value;
             public InputAction action { get; internal set; }
             public InputActionPhase phase { get; internal set; }
-            public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public T ReadValue<T>() where T : struct => value is T typed ? typed : default;
         }
-
-        private object _value;
 
         public InputAction(string name = null) { this.name = name; }
 
@@ -74,14 +71,11 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> canceled;
 
         public void Enable() => enabled = true;
-        public void Disable() => enabled = false;
-        public T ReadValue<T>() where T : struct => _value is T typed ? typed : default;
 
         /// <summary>Host-only: the device performs the action with a value.</summary>
         public void Perform(object value)
         {
             if (!enabled) return;
-            _value = value;
             started?.Invoke(new CallbackContext { action = this, phase = InputActionPhase.Started, value = value });
             performed?.Invoke(new CallbackContext { action = this, phase = InputActionPhase.Performed, value = value });
         }
@@ -90,7 +84,6 @@ namespace UnityEngine.InputSystem
         public void Release(object zero)
         {
             if (!enabled) return;
-            _value = zero;
             canceled?.Invoke(new CallbackContext { action = this, phase = InputActionPhase.Canceled, value = zero });
         }
     }

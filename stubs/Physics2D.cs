@@ -30,11 +30,10 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
 
         protected abstract Vector2 Extent { get; }
 
-        public Bounds bounds => new Bounds((Vector2)transform.position + offset, Extent);
+        public Bounds bounds => new Bounds((Vector2)transform.position, Extent);
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
     }
 
