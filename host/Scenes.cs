@@ -144,6 +144,11 @@ namespace Host
             Button achievementsBack = Button(achievements, "AchievementsBackButton", "menu_back");
             Engine.Set(ui, "achievementItemPrefab", _assets.AchievementRow);
             Engine.Set(ui, "cancelAction", _assets.Cancel);
+            (string, object)[] shared = { ("levelButtonContainer", levelContent), ("loadLevelTitleText", levelsTitle),
+                ("creditsPanel", credits.gameObject), ("creditsTitleText", creditsTitle), ("creditsContentText", creditsContent),
+                ("achievementsPanel", achievements.gameObject), ("achievementsContainer", achievementsContent),
+                ("achievementsTitleText", achievementsTitle), ("achievementsBackButton", achievementsBack) };
+            foreach ((string field, object value) in shared) Engine.Set(ui, field, value);
 
             Obj("MainMenuSceneContext").Add<MainMenuSceneContext>(("mainMenuUI", ui), ("levelSelectionContent", levelContent),
                 ("creditsPanel", credits.gameObject), ("creditsTitleText", creditsTitle), ("creditsContentText", creditsContent),

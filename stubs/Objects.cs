@@ -77,7 +77,6 @@ namespace UnityEngine
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelf_;
         public bool activeInHierarchy => !destroyed && !asset && activeSelf_ && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
 
