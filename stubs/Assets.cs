@@ -185,8 +185,8 @@ namespace UnityEngine
         {
             string directory = Path.GetDirectoryName(Path.Combine(Root, path));
             if (!Directory.Exists(directory)) return null;
-            string file = Directory.GetFiles(directory).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path) && LoadFile<T>(f) != null);
-            return file == null ? null : LoadFile<T>(file);
+            return Directory.GetFiles(directory).Where(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path))
+                .Select(LoadFile<T>).FirstOrDefault(asset => asset != null);
         }
 
         public static T[] LoadAll<T>(string path) where T : Object
