@@ -424,7 +424,8 @@ public class BallController : MonoBehaviour
         Vector2 normalized = rb.linearVelocity.normalized;
         if (_isDirectRedirection)
         {
-            Vector2 reflected = Vector2.Reflect(normalized, contact.normal);
+            // The physics has already reflected the velocity, so the kick starts from it.
+            Vector2 reflected = normalized;
             // The side is chosen at random, and a near-vertical reflection is pushed to x = ±0.5
             // so the kick is visible. The flag and trail are cleared, so this happens once per
             // jump shot.

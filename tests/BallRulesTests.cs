@@ -48,11 +48,17 @@ namespace Tests
         }
 
         [Fact]
-        public void JumpingPaddle_SendsTheBallStraightUpAtTheDifficultySpeed()
+        public void JumpingPaddle_SendsTheBallStraightUpAtTheDifficultySpeedThenTheCeilingKicksItDownOnce()
         {
             using var stage = new Stage();
             stage.Make<SettingsManager>(("config", stage.Config)).Difficulty = Difficulty.Hard;
-            AssertDirection(0f, 1f, DropBallOnPaddle(stage, 0.5f, jump: true), 9.6f);
+            stage.Make("Ceiling", go => go.AddComponent<BoxCollider2D>().size = new Vector2(10f, 1f), new Vector3(0f, 1f));
+            BallController ball = DropBallOnPaddle(stage, 0.5f, jump: true);
+            AssertDirection(0f, 1f, ball, 9.6f);
+            for (int i = 0; i < 60 && ball.GetComponent<Rigidbody2D>().linearVelocity.y > 0f; i++) Engine.Step();
+            Vector2 kicked = ball.GetComponent<Rigidbody2D>().linearVelocity;
+            Assert.True(kicked.y < 0f && kicked.x != 0f);
+            Assert.Equal(1, ball.currentCombo);
         }
 
         [Fact]
