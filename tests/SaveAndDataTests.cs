@@ -55,7 +55,7 @@ namespace Tests
             var levels = stage.Make<LevelManager>(("config", stage.Config));
             levels.Initialize();
             LevelData data = JsonUtility.FromJson<LevelData>(stage.Config.levelDataJson.text);
-            Assert.Equal(data.levels.Count, levels.TotalLevels);
+            Assert.Equal(100, levels.TotalLevels);
             Assert.Equal(2, data.levels.Select(l => l.visualID).Distinct().Count());
             for (int i = 0; i < levels.TotalLevels; i++)
             {

@@ -21,7 +21,7 @@ namespace Tests
             Assert.Equal(52, scores.AddScore(1, 103));
             Assert.Equal(102, scores.GetScore(1));
 
-            stage.Make<LevelManager>(("config", stage.Config)).LoadLevel(2);
+            stage.Make<LevelManager>(("config", stage.Config)).LoadLevel(50);
             settings.Difficulty = Difficulty.Hard;
             Assert.Equal(225, scores.AddScore(2, 100, 20));
             Assert.Equal(0, scores.GetScore(3));
