@@ -146,7 +146,7 @@ namespace Host
                 float width = paddle.GetComponent<BoxCollider2D>().size.x;
                 bool buffed = paddle.transform.Find("BuffIndicator").gameObject.activeSelf;
                 string skin = paddle.VisualTransform.childCount > 0 ? paddle.VisualTransform.GetChild(0).name.Replace("(Clone)", "") : "none";
-                screen.AppendLine($"paddle {paddle.playerIndex} at {At(paddle.transform)} width {width:F2} skin {skin}{(paddle.IsJumping ? " jumping" : "")}{(buffed ? " buffed" : "")}");
+                screen.AppendLine($"paddle {paddle.playerIndex} at {At(paddle.transform)} width {width:F2} skin {skin}{(paddle.IsJumping ? " jumping" : "")}{(buffed ? " buffed" : "")}{(paddle.GetComponent<Animator>().GetInteger("BuffWarning") > 0 ? " ending" : "")}");
             }
             foreach (BallController ball in All<BallController>())
             {

@@ -26,7 +26,7 @@ public class PlayerBuffHandler : MonoBehaviour
     [SerializeField] private Color _comboBuffColor = Color.yellow;
     
     [Header("Buff Animation Thresholds")]
-    [SerializeField] private float _endingDurationThreshold = 0.9f; // When to switch to warning animation, as the fraction of the buff still remaining
+    [SerializeField] private float _endingDurationThreshold = 0.9f; // When to switch to warning animation, as the fraction of the buff already elapsed
     [SerializeField] private Animator[] _buffAnimators; // Animators to trigger visuals and warning states
 
     private void Awake()
@@ -225,11 +225,11 @@ public class PlayerBuffHandler : MonoBehaviour
         {
             elapsed += Time.deltaTime;
             // This is the fraction of the buff still left. With a 10 s buff and a threshold of
-            // 0.9, it reaches 0.9 after about 1 s of frames, and the warning starts then.
+            // 0.9, the warning starts when 0.1 is left, about 1 s before the end.
             float remainingFraction = (duration - elapsed) / duration;
 
             // Switch to ending animation when a threshold is reached
-            if (warningLevel == 0 && remainingFraction <= _endingDurationThreshold)
+            if (warningLevel == 0 && remainingFraction <= 1f - _endingDurationThreshold)
             {
                 // Latching to 1 makes the warning parameter and log fire once per run, not every
                 // frame.
