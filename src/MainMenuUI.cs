@@ -410,8 +410,7 @@ public class MainMenuUI : MonoBehaviour
     /// </summary>
     public void LoadGame()
     {
-        AudioManager.Instance?.PlayUIButtonClickSFX();
-        // OpenLoadLevelMenu also plays the click, so this path sounds twice.
+        // OpenLoadLevelMenu plays the click.
         OpenLoadLevelMenu();
     }
 
@@ -423,8 +422,9 @@ public class MainMenuUI : MonoBehaviour
     {
         AudioManager.Instance?.PlayUIButtonClickSFX();
         if (mainMenuPanel != null) mainMenuPanel.SetActive(false);
-        // No selection is pushed here, but CloseSettings pops one. Opening and closing Settings
-        // therefore removes the main menu's base selection entry.
+        // Pushed before the panel opens and focuses its first control, so CloseSettings pops back
+        // to the main menu's focus.
+        if (settingsButton != null) UINavigationService.Instance?.PushSelection(settingsButton.gameObject);
         if (settingsPanel != null) settingsPanel.SetActive(true);
     }
 
@@ -446,9 +446,10 @@ public class MainMenuUI : MonoBehaviour
 
 
             // The level panel is hidden before the submenu opens, so that the submenu and not the
-            // level list handles cancel. The level list's pushed selection stays on the stack
-            // beneath the submenu's selection.
+            // level list handles cancel. The level list's pushed selection is popped with it, so
+            // backing out of the submenu returns to the main menu's focus.
             if (loadLevelPanel != null) loadLevelPanel.SetActive(false);
+            UINavigationService.Instance?.PopSelection();
 
 
             OpenStartGameSubMenu();
