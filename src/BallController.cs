@@ -421,7 +421,7 @@ public class BallController : MonoBehaviour
             Debug.LogWarning("Ball had zero velocity on collision. Forcing bounce direction.");
         }
 
-        Vector2 normalized = rb.linearVelocity.normalized;
+        Vector2 normalized = direction.normalized;
         if (_isDirectRedirection)
         {
             // The physics has already reflected the velocity, so the kick starts from it.

@@ -172,6 +172,9 @@ public class BallService : MonoBehaviour
             }
         }
 
+        // Deactivated first, as a release does, because Destroy takes effect only at the end of the
+        // frame and the tag search below would still find the ball.
+        lostBall.SetActive(false);
         // Return to pool or destroy
         if (PoolService.Instance != null && config != null)
         {
@@ -185,8 +188,8 @@ public class BallService : MonoBehaviour
         GameEvents.OnBallLost?.Invoke(lostBall);
         GameEvents.OnBallCountChanged?.Invoke();
 
-        // The tag search runs after release or Destroy; this relies on a pooled ball being
-        // deactivated on release, and a destroyed object may still be found this frame.
+        // The tag search runs after the lost ball was deactivated, so it finds only the balls still
+        // in play.
         var remainingBalls = GameObject.FindGameObjectsWithTag("Ball");
         
         if (remainingBalls.Length == 0)

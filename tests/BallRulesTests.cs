@@ -72,5 +72,19 @@ namespace Tests
             AssertDirection(-0.894f, 0.449f, ball);
             Assert.Equal(1, ball.currentCombo);
         }
+
+        [Fact]
+        public void LastBallLost_WithoutAPool_StillTriggersThePunishment()
+        {
+            using var stage = new Stage();
+            var balls = stage.Make<BallService>();
+            GameObject ball = Object.Instantiate(stage.Config.ballPrefab);
+            int punished = 0;
+            System.Action count = () => punished++;
+            GameEvents.OnLastBallLost += count;
+            balls.OnBallLost(ball);
+            GameEvents.OnLastBallLost -= count;
+            Assert.Equal(1, punished);
+        }
     }
 }
