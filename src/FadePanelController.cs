@@ -91,10 +91,10 @@ public class FadePanelController : MonoBehaviour
             gameObject.SetActive(false);
         }
 
+        // Cleared before the callback, so a fade started inside the callback keeps its handle and
+        // a later fade can still stop it.
+        _fadeCoroutine = null;
         // Call callback AFTER panel is disabled
         onComplete?.Invoke();
-        // Cleared after the callback, so a fade started inside the callback has its handle
-        // overwritten with null and can no longer be stopped by a later fade.
-        _fadeCoroutine = null;
     }
 }
