@@ -335,6 +335,8 @@ public class GameManager : MonoBehaviour
             // Stops a pending level-clear or game-over routine so it cannot act on objects from
             // the unloaded scene.
             StopAllCoroutines();
+            // A level clear stopped during its delay would otherwise leave every later clear ignored.
+            IsLevelTransitioning = false;
             BallService.Instance?.ClearSpawnPoints();
             PoolService.Instance?.ClearAllPools();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -23,6 +24,21 @@ namespace Tests
             .Select(g => g.GetComponent<Brick>())
             .Select(b => (b.gridX, b.gridY, Array.IndexOf(stage.Config.brickStageColors, b.spriteRenderer.color)))
             .OrderBy(b => b.gridY).ThenBy(b => b.gridX).ToArray();
+
+        [Fact]
+        public void LevelClear_LeftDuringItsDelayDoesNotBlockTheNextGamesClears()
+        {
+            using var stage = new Stage();
+            SceneManager.RegisterScene("GameScene", () => { });
+            SceneManager.LoadScene("GameScene");
+            Engine.Step();
+            var game = stage.Make<GameManager>(("config", stage.Config));
+            game.LevelCleared();
+            Assert.True(game.IsLevelTransitioning);
+            SceneManager.LoadScene("Empty");
+            Engine.Step();
+            Assert.False(game.IsLevelTransitioning);
+        }
 
         [Fact]
         public void NewRow_PushesEveryBrickDownAndTakesItsStageFromTheLossCount()
