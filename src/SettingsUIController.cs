@@ -52,12 +52,6 @@ public class SettingsUIController : MonoBehaviour
     {
         ServiceLocator.Resolve<INexusAchievementService>()?.UnlockAchievement("ACH_OPEN_SETTINGS");
 
-        if (SettingsManager.Instance == null)
-        {
-            Debug.LogError("SettingsManager.Instance is null. Cannot initialize SettingsUIController.");
-            return;
-        }
-
         // Add Listeners
         musicVolumeSlider?.onValueChanged.AddListener(OnMusicVolumeChanged);
         sfxVolumeSlider?.onValueChanged.AddListener(OnSfxVolumeChanged);
@@ -68,6 +62,14 @@ public class SettingsUIController : MonoBehaviour
         difficultyDropdown?.onValueChanged.AddListener(OnDifficultyChanged);
         windowModeDropdown?.onValueChanged.AddListener(OnWindowModeChanged);
         settingsBackButton?.onClick.AddListener(OnSettingsBackButtonClicked);
+
+        // The listeners above are added first, so edits reach the manager once Start has loaded
+        // the values of a manager that was not ready yet.
+        if (SettingsManager.Instance == null)
+        {
+            Debug.LogError("SettingsManager.Instance is null. Cannot initialize SettingsUIController.");
+            return;
+        }
 
         // Load values first
         LoadSettingsToUI();
@@ -103,6 +105,8 @@ public class SettingsUIController : MonoBehaviour
         difficultyDropdown?.onValueChanged.RemoveListener(OnDifficultyChanged);
         windowModeDropdown?.onValueChanged.RemoveListener(OnWindowModeChanged);
         settingsBackButton?.onClick.RemoveListener(OnSettingsBackButtonClicked);
+        // This static event is unsubscribed even when SettingsManager.Instance is already gone.
+        LocalizationManager.OnLanguageChanged -= UpdateLanguageUI;
 
         // Unsubscribe from manager changes
         if (SettingsManager.Instance != null)
@@ -111,8 +115,6 @@ public class SettingsUIController : MonoBehaviour
             SettingsManager.Instance.OnSfxVolumeChanged -= UpdateSfxVolumeUI;
             SettingsManager.Instance.OnClutterIntensityChanged -= UpdateClutterIntensityUI;
             SettingsManager.Instance.OnMouseSensitivityChanged -= UpdateMouseSensitivityUI;
-            // This static event is only unsubscribed when SettingsManager.Instance still exists.
-            LocalizationManager.OnLanguageChanged -= UpdateLanguageUI;
             SettingsManager.Instance.OnMouseControlPlayerChanged -= UpdateMouseControlPlayerUI;
             SettingsManager.Instance.OnDifficultyChanged -= UpdateDifficultyUI;
             SettingsManager.Instance.OnWindowModeChanged -= UpdateWindowModeUI;

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
 using NexusContentSystem.Core;
 using NexusContentSystem.Modules.Achievements;
 using Xunit;
@@ -24,6 +26,23 @@ namespace Tests
             settings.MusicVolume = 0.2f;
             settings.ClutterIntensity = -1f;
             Assert.Equal(new[] { "music 0.2", "any", "clutter 0", "any" }, raised);
+        }
+
+        [Fact]
+        public void SettingsPanel_OpenedBeforeTheManagerPassesEditsOnOnceItIsReady()
+        {
+            using var stage = new Stage();
+            Slider music = null;
+            stage.Make("SettingsPanel", go =>
+            {
+                music = stage.Make("Music", m => m.AddComponent<Slider>()).GetComponent<Slider>();
+                Engine.Set(go.AddComponent<SettingsUIController>(), "musicVolumeSlider", music);
+            });
+            var settings = stage.Make<SettingsManager>(("config", stage.Config));
+            Engine.Step();
+            Assert.Equal(0.7f, music.value);
+            music.value = 0.3f;
+            Assert.Equal(0.3f, settings.MusicVolume);
         }
 
         [Fact]
