@@ -70,6 +70,10 @@ public class ScoreTextDisplay : MonoBehaviour
         {
             _targetFontSize = scoreSizes[idx];
         }
+        else
+        {
+            _targetFontSize = initialFontSize;
+        }
         if (idx < scoreLifetimes.Count)
         {
             _currentLifetime = scoreLifetimes[idx];
