@@ -93,12 +93,12 @@ public class PlayerService : MonoBehaviour
     private void SetupPaddleVisuals(PaddleController paddle, GameObject player)
     {
         GameObject skinPrefab = null;
-        Vector3 thumbOffset = Vector3.zero;
+        Vector3 skinOffset = Vector3.zero;
 
         if (playerCount == 1)
         {
             skinPrefab = config.soloPlayerSkinPrefab;
-            thumbOffset = config.soloPlayerSkinOffset;
+            skinOffset = config.soloPlayerSkinOffset;
         }
         else
         {
@@ -106,12 +106,12 @@ public class PlayerService : MonoBehaviour
             if (paddle.playerIndex == 1)
             {
                 skinPrefab = config.player1SkinPrefab;
-                thumbOffset = config.player1SkinOffset;
+                skinOffset = config.player1SkinOffset;
             }
             else
             {
                 skinPrefab = config.player2SkinPrefab;
-                thumbOffset = config.player2SkinOffset;
+                skinOffset = config.player2SkinOffset;
             }
         }
 
@@ -119,7 +119,7 @@ public class PlayerService : MonoBehaviour
         if (config != null && skinPrefab != null && paddle.VisualTransform != null)
         {
             GameObject skin = Object.Instantiate(skinPrefab, paddle.VisualTransform);
-            skin.transform.localPosition = thumbOffset;
+            skin.transform.localPosition = skinOffset;
             skin.transform.localRotation = Quaternion.identity;
             skin.transform.localScale = Vector3.one;
         }
