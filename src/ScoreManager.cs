@@ -195,12 +195,12 @@ public class ScoreManager : MonoBehaviour
         public string theme;
         public string level;
 
-        public HighScoreEntry(string name, int s, string t, string l)
+        public HighScoreEntry(string name, int score, string theme, string level)
         {
             playerName = name;
-            score = s;
-            theme = t;
-            level = l;
+            this.score = score;
+            this.theme = theme;
+            this.level = level;
         }
     }
 
