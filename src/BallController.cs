@@ -380,7 +380,7 @@ public class BallController : MonoBehaviour
             float signedAngle = Mathf.Sign(hitRelativePosition) * targetAngle;
 
             // Calculate rotated normal linear bounce direction
-            finalDir = (Vector2)(Quaternion.Euler(0, 0, signedAngle) * reflectedDir);
+            finalDir = Quaternion.Euler(0, 0, signedAngle) * reflectedDir;
 
             // ensure the ball always bounces upwards (don't allow it to bounce back underneath the paddle)
             if (finalDir.y < 0) finalDir.y = -finalDir.y;
@@ -425,17 +425,16 @@ public class BallController : MonoBehaviour
         if (_isDirectRedirection)
         {
             // The physics has already reflected the velocity, so the kick starts from it.
-            Vector2 reflected = normalized;
             // The side is chosen at random, and a near-vertical reflection is pushed to x = ±0.5
             // so the kick is visible. The flag and trail are cleared, so this happens once per
             // jump shot.
             float newSign = Random.value > 0.5f ? 1f : -1f;
-            reflected.x = newSign * Mathf.Abs(reflected.x);
-            if (Mathf.Abs(reflected.x) < 0.1f)
+            normalized.x = newSign * Mathf.Abs(normalized.x);
+            if (Mathf.Abs(normalized.x) < 0.1f)
             {
-                reflected.x = newSign * 0.5f;
+                normalized.x = newSign * 0.5f;
             }
-            normalized = reflected.normalized;
+            normalized = normalized.normalized;
             _isDirectRedirection = false;
             SetTrailActive(false);
         }
