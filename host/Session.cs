@@ -224,7 +224,7 @@ namespace Host
             Camera camera = Camera.main;
             if (camera != null && camera.transform.localPosition != new Vector3(0f, 0f, -10f)) effects.Append(" shake");
             foreach (ParticleSystem particles in All<ParticleSystem>().Where(p => p.isPlaying)) effects.Append($" {particles.name}({particles.maxParticles})");
-            var chromatic = (UnityEngine.Rendering.Universal.ChromaticAberration)null;
+            UnityEngine.Rendering.Universal.ChromaticAberration chromatic = null;
             if (UnityEngine.Object.FindAnyObjectByType<UnityEngine.Rendering.Volume>()?.profile.TryGet(out chromatic) == true && chromatic.intensity.value > 0f)
             {
                 effects.Append($" chromatic {chromatic.intensity.value:F2}");
