@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: objects, game objects, components and transforms.
-// Written from the game's calls and ../shared/STANDIN.md; only what the scripts and the host use.
+// Written from the game's calls; only what the scripts and the host use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
